@@ -496,13 +496,13 @@ public class InputBehaviour : MonoBehaviour
 
     public void CommitPiece()
     {
-        if (GameplayManager.Instance.CurrentMagnetState == MagnetState.Normal) {
+        if (GameplayManager.Instance.CurrentMagnetState == MagnetState.Inactive) {
             Levels.EPieces p = GameplayManager.Instance.ConsumeNextDropPiece();
             int layer = MapManager.Instance.GetHighestLayerForNewPiece(p, currentHorizPosition, currentVertPosition);
             // Drops onto a full column are skipped, but the next piece is still consumed and the
             // cooldown still starts.
             if (layer <= GlobalsManager.Instance.MaxLayers) {
-                MapManager.Instance.CommitPiece(currentHorizPosition, currentVertPosition, p, DropType.User);
+                MapManager.Instance.CommitPiece(currentHorizPosition, currentVertPosition, p, DropType.User, true, true);
                 MapManager.Instance.CheckForMatchAtPosition(GameplayManager.Instance.PeekNextPiece(), currentHorizPosition, currentVertPosition);
             }
             StartCommitInputDelay();
@@ -517,7 +517,7 @@ public class InputBehaviour : MonoBehaviour
     {
         EMTime = 0f;
 
-        if (GameplayManager.Instance.CurrentMagnetState == MagnetState.Normal) {
+        if (GameplayManager.Instance.CurrentMagnetState == MagnetState.Inactive) {
 
             // check under piece
             int horizUsePosition = MapPoint.WrapPoint(GetCurrentX());
@@ -538,7 +538,7 @@ public class InputBehaviour : MonoBehaviour
             if (layer <= GlobalsManager.Instance.MaxLayers) {
 
                 AudioManager.Instance.StopEMTurn();
-                MapManager.Instance.CommitPiece(currentHorizPosition, currentVertPosition, p, DropType.Magnet);
+                MapManager.Instance.CommitPiece(currentHorizPosition, currentVertPosition, p, DropType.Magnet, true, true);
                 MapManager.Instance.CheckForMatchAtPosition(p, currentHorizPosition, currentVertPosition);
                 GameplayManager.Instance.StopEMTimerScale();
             }

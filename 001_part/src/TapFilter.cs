@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public delegate void TapEventHandler(Vector2 inPosition);
-
 /// <summary>
 /// Turns one stream of touches into single, double or triple tap events; a sequence ends when the
 /// gap after a release passes MaxTimeBetweenTouch or the count passes MaxTaps.

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public delegate void OnToolkitTapHandled();
-
 /// <summary>
 /// Forwards each touch to every UI toolkit instance and reports whether any of them used it.
 /// </summary>

@@ -102,7 +102,12 @@ namespace Levels
 		/// N is zero, so a LevelPiece whose Piece is never set holds N.
 		/// </summary>
 		N = 0,
-		S, I, I2, T, T2, T3, T4, L, L2, O, Z, Z2
+		S, I, I2, T, T2, T3, T4, L, L2, O, Z, Z2,
+		Rust,
+		NumElements,
+		None = N, Shadow = S, St = S,
+		I_Shape = I, I2_Shape = I2, T_Shape = T, T2_Shape = T2, T3_Shape = T3, Q_Shape = T4,
+		L_Shape = L, L2_Shape = L2, O_Shape = O, Z_Shape = Z, Z2_Shape = Z2
 	} 
 	
 	[System.Serializable]
@@ -112,7 +117,8 @@ namespace Levels
 		Fast = 1,
 		Slow = 2,
 		Explosion = 3,
-		EM = 4
+		EM = 4,
+		RustBomb = Explosion
 	}
 	
 	[System.Serializable] 
@@ -125,7 +131,11 @@ namespace Levels
 		Tutorial4,
 		Tutorial5,
 		Tutorial6,
-		Tutorial7
+		Tutorial7,
+		MemoryMatch,
+		Ending,
+		TutorialResize = Tutorial1, TutorialMove = Tutorial2, TutorialCombo = Tutorial3, TutorialSpherical = Tutorial4,
+		TutorialParTime = Tutorial5, TutorialFrozen = Tutorial6, TutorialMultiblock = Tutorial7
 	}
 	
 	[System.Serializable]

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// One run of the game and the commands a player types into it: wait, tap, doubletap, drag and
+/// screen. Points are in the UI coordinates that screen prints: x from the left, y downward from the
+/// top as negative numbers.
+/// </summary>
+public class Session
+{
+  /// <summary>
+  /// Idle time after a gesture, so that the tap filter can tell it is over and take the next one.
+  /// </summary>
+  const float Settle = 0.5f;
+
+  public Session(string dataPath, int seed)
+  {
+    Host.Reset(dataPath, Path.Combine(AppContext.BaseDirectory, "Resources"), seed);
+    Scenes.Register();
+    Host.Open("FE");
+  }
+
+  public List<string> Execute(string command)
+  {
+    string[] words = command.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+    if (words.Length == 0)
+    {
+      return new List<string>();
+    }
+    try
+    {
+      switch (words[0])
+      {
+        case "wait":
+          Host.Run(Number(words[1]));
+          return new List<string>();
+        case "tap":
+          if (words.Length == 2)
+          {
+            Vector2 at;
+            if (!Find(words[1], out at))
+            {
+              return new List<string> { "nothing on screen shows " + words[1] };
+            }
+            Tap(at.x, at.y);
+          }
+          else
+          {
+            Tap(Number(words[1]), Number(words[2]));
+          }
+          return new List<string>();
+        case "doubletap":
+          DoubleTap(Number(words[1]), Number(words[2]));
+          return new List<string>();
+        case "drag":
+          Drag(Number(words[1]), Number(words[2]), Number(words[3]), Number(words[4]));
+          return new List<string>();
+        case "screen":
+          return Screen();
+      }
+    }
+    catch (IndexOutOfRangeException)
+    {
+    }
+    catch (FormatException)
+    {
+    }
+    return new List<string> { "commands: wait S, tap IMAGE, tap X Y, doubletap X Y, drag X1 Y1 X2 Y2, screen, quit" };
+  }
+
+  static float Number(string word)
+  {
+    return float.Parse(word, CultureInfo.InvariantCulture);
+  }
+
+  static Touch At(TouchPhase phase, float x, float y, Vector2 delta)
+  {
+    return new Touch { phase = phase, position = new Vector2(x, y + UnityEngine.Screen.height), deltaPosition = delta, deltaTime = Host.FrameTime, tapCount = 1 };
+  }
+
+  bool Find(string image, out Vector2 at)
+  {
+    foreach (string line in UI.VisibleElements())
+    {
+      string[] words = line.Split(' ');
+      if (words[0] == "sprite" && words[1] == image)
+      {
+        at = new Vector2(Number(words[2]), Number(words[3]));
+        return true;
+      }
+    }
+    at = Vector2.zero;
+    return false;
+  }
+
+  public void Tap(float x, float y)
+  {
+    Host.Step(At(TouchPhase.Began, x, y, Vector2.zero));
+    Host.Step(At(TouchPhase.Ended, x, y, Vector2.zero));
+    Host.Run(Settle);
+  }
+
+  public void DoubleTap(float x, float y)
+  {
+    Host.Step(At(TouchPhase.Began, x, y, Vector2.zero));
+    Host.Step(At(TouchPhase.Ended, x, y, Vector2.zero));
+    Host.Step();
+    Host.Step(At(TouchPhase.Began, x, y, Vector2.zero));
+    Host.Step(At(TouchPhase.Ended, x, y, Vector2.zero));
+    Host.Run(Settle);
+  }
+
+  /// <summary>
+  /// Presses, moves in steps of at most eight pixels a frame and releases while still moving.
+  /// </summary>
+  public void Drag(float x1, float y1, float x2, float y2)
+  {
+    Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2);
+    int steps = Math.Max(2, (int)Math.Ceiling((to - from).magnitude / 8f));
+    Vector2 step = (to - from) / steps;
+    Host.Step(At(TouchPhase.Began, x1, y1, Vector2.zero));
+    for (int i = 1; i <= steps; i++)
+    {
+      Vector2 p = from + step * i;
+      Host.Step(At(TouchPhase.Moved, p.x, p.y, step));
+    }
+    Host.Step(At(TouchPhase.Ended, x2, y2, Vector2.zero));
+    Host.Run(Settle);
+  }
+
+  /// <summary>
+  /// What a player sees and hears: the visible sprites and texts, then each sound playing.
+  /// </summary>
+  public List<string> Screen()
+  {
+    List<string> lines = UI.VisibleElements();
+    foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>())
+    {
+      if (source.isPlaying && source.clip != null)
+      {
+        lines.Add(string.Format(CultureInfo.InvariantCulture, "sound {0} volume {1:0.00}{2}", source.clip.name, source.volume, source.mute ? " muted" : ""));
+      }
+    }
+    return lines;
+  }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A fresh run of the game in its own data folder, driven as a player drives the Player.
+/// </summary>
+public sealed class Play : IDisposable
+{
+  public readonly string Data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+  public Session Session;
+
+  /// <summary>
+  /// Without a scene: only the engine, on a clean clock and data folder.
+  /// </summary>
+  public static Play Bare()
+  {
+    Play play = new Play();
+    Host.Reset(play.Data, Path.Combine(AppContext.BaseDirectory, "Resources"), 7);
+    return play;
+  }
+
+  /// <summary>
+  /// The Player started on the front end, after its first second.
+  /// </summary>
+  public static Play Start()
+  {
+    Play play = new Play();
+    play.Session = new Session(play.Data, 7);
+    play.Wait(1f);
+    return play;
+  }
+
+  /// <summary>
+  /// Starts the Player again on the same data folder, as a player relaunching the game.
+  /// </summary>
+  public Play Relaunch()
+  {
+    Session = new Session(Data, 7);
+    Wait(1f);
+    return this;
+  }
+
+  public void Wait(float seconds) { Host.Run(seconds); }
+
+  public List<string> Do(string command) { return Session.Execute(command); }
+
+  public List<string> Screen() { return Session.Screen(); }
+
+  public bool Shows(string image) { return Screen().Any(l => l.StartsWith("sprite " + image + " ")); }
+
+  public bool ShowsText(string text) { return Screen().Any(l => l.StartsWith("text \"" + text + "\"")); }
+
+  public bool Logged(string fragment) { return Host.Lines.Any(l => l.Contains(fragment)); }
+
+  public void Dispose()
+  {
+    Assert.Empty(Host.Exceptions);
+    if (Directory.Exists(Data))
+    {
+      Directory.Delete(Data, true);
+    }
+  }
+}
