@@ -12,6 +12,11 @@ public static partial class Scenes
   public static void Register()
   {
     Host.RegisterScene("FE", FrontEnd);
+    for (int tier = 1; tier <= 7; tier++)
+    {
+      int chapter = tier;
+      Host.RegisterScene("Level_Tier" + tier, () => Tier(chapter));
+    }
   }
 
   static T Add<T>(string name) where T : Component
@@ -159,8 +164,9 @@ public static partial class Scenes
         s.BackgroundPosition = At(512, -384);
         s.PlanetoidPosition = At(512, -180);
         s.GearPosition = At(512, -560);
-        s.NameTextPosition = new Vector3(512, -60, 0);
-        s.DescriptionTextPosition = new Vector3(512, -110, 0);
+        // Texts are placed in pixels down from the top.
+        s.NameTextPosition = new Vector3(512, 60, 0);
+        s.DescriptionTextPosition = new Vector3(512, 110, 0);
       }),
       Screen<Badges>(ScreenIDs.Badge, s =>
       {

@@ -115,7 +115,7 @@ public class Session
   }
 
   /// <summary>
-  /// Presses, moves in steps of at most eight pixels a frame and releases while still moving.
+  /// Presses, moves in steps of at most eight pixels a frame, holds still for a frame and releases.
   /// </summary>
   public void Drag(float x1, float y1, float x2, float y2)
   {
@@ -128,16 +128,37 @@ public class Session
       Vector2 p = from + step * i;
       Host.Step(At(TouchPhase.Moved, p.x, p.y, step));
     }
+    Host.Step(At(TouchPhase.Stationary, x2, y2, Vector2.zero));
     Host.Step(At(TouchPhase.Ended, x2, y2, Vector2.zero));
     Host.Run(Settle);
   }
 
+  static readonly string[] ShapeNames = { "N", "S", "I", "I2", "T", "T2", "T3", "T4", "L", "L2", "O", "Z", "Z2", "R" };
+
   /// <summary>
-  /// What a player sees and hears: the visible sprites and texts, then each sound playing.
+  /// What a player sees and hears: the visible sprites and texts, each sound playing and, while a
+  /// level is played, the cursor cell and the top piece of each cell around it as its shape and
+  /// layer (S is a shadow, - an empty cell).
   /// </summary>
   public List<string> Screen()
   {
     List<string> lines = UI.VisibleElements();
+    GameplayManager gameplay = GameplayManager.Instance;
+    if (gameplay != null && gameplay._GameState != GameState.Ending && MapManager.Instance != null && MapManager.Instance.Data != null)
+    {
+      int cx = InputBehaviour.Instance.GetCurrentX(), cy = InputBehaviour.Instance.GetCurrentY();
+      lines.Add(string.Format("cursor {0} {1}", MapPoint.WrapPoint(cx), MapPoint.WrapPoint(cy)));
+      lines.Add("columns " + string.Join(" ", Enumerable.Range(cx - 4, 9).Select(x => MapPoint.WrapPoint(x))));
+      for (int y = cy - 4; y <= cy + 4; y++)
+      {
+        IEnumerable<string> cells = Enumerable.Range(cx - 4, 9).Select(x =>
+        {
+          PieceBehaviour piece = MapManager.Instance.GetPieceAtLocation(MapPoint.WrapPoint(x), MapPoint.WrapPoint(y));
+          return piece == null || !piece.gameObject.activeInHierarchy ? "-" : ShapeNames[(int)piece.Shape] + piece.Position.Z;
+        });
+        lines.Add(string.Format("row {0}: {1}", MapPoint.WrapPoint(y), string.Join(" ", cells)));
+      }
+    }
     foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>())
     {
       if (source.isPlaying && source.clip != null)

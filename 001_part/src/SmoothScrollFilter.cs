@@ -11,8 +11,8 @@ using UnityEngine;
 public class SmoothScrollFilter : IInputFilter
 {
   public float PixelsPerCell = 40.0f;
-  public float MomentumSmoothTime = 0.3f;
-  public float MinMomentumSpeed = 2.0f;
+  public float MomentumSmoothTime = 0.2f;
+  public float MinMomentumSpeed = 3.0f;
 
   private bool _Enabled = false;
   private bool touching = false;

@@ -132,8 +132,8 @@ namespace Levels
 		Tutorial5,
 		Tutorial6,
 		Tutorial7,
-		MemoryMatch,
-		Ending,
+		MemoryMatch = Tutorial1,
+		Ending = Tutorial5,
 		TutorialResize = Tutorial1, TutorialMove = Tutorial2, TutorialCombo = Tutorial3, TutorialSpherical = Tutorial4,
 		TutorialParTime = Tutorial5, TutorialFrozen = Tutorial6, TutorialMultiblock = Tutorial7
 	}

@@ -849,6 +849,8 @@ namespace UnityEngine
       {
         Wake(c);
       }
+      // What destroys itself in Awake is gone before anything of the scene starts.
+      DestroyDue();
       load.isDone = true;
     }
 
