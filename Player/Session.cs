@@ -115,7 +115,8 @@ public class Session
   }
 
   /// <summary>
-  /// Presses, moves in steps of at most eight pixels a frame, holds still for a frame and releases.
+  /// Presses, moves in steps of at most eight pixels a frame, holds still for a frame and releases;
+  /// a drag of 40 pixels turns the planet by one cell.
   /// </summary>
   public void Drag(float x1, float y1, float x2, float y2)
   {
@@ -130,7 +131,6 @@ public class Session
     }
     Host.Step(At(TouchPhase.Stationary, x2, y2, Vector2.zero));
     Host.Step(At(TouchPhase.Ended, x2, y2, Vector2.zero));
-    Host.Run(Settle);
   }
 
   static readonly string[] ShapeNames = { "N", "S", "I", "I2", "T", "T2", "T3", "T4", "L", "L2", "O", "Z", "Z2", "R" };
@@ -147,7 +147,8 @@ public class Session
     if (gameplay != null && gameplay._GameState != GameState.Ending && MapManager.Instance != null && MapManager.Instance.Data != null)
     {
       int cx = InputBehaviour.Instance.GetCurrentX(), cy = InputBehaviour.Instance.GetCurrentY();
-      lines.Add(string.Format("cursor {0} {1}", MapPoint.WrapPoint(cx), MapPoint.WrapPoint(cy)));
+      lines.Add(string.Format("cursor {0} {1}{2}", MapPoint.WrapPoint(cx), MapPoint.WrapPoint(cy),
+        gameplay.CurrentMagnetState == MagnetState.Moving ? " holding " + ShapeNames[(int)gameplay.CurrentMagnetPiece] : ""));
       lines.Add("columns " + string.Join(" ", Enumerable.Range(cx - 4, 9).Select(x => MapPoint.WrapPoint(x))));
       for (int y = cy - 4; y <= cy + 4; y++)
       {

@@ -37,6 +37,12 @@ namespace UnityEngine
     static readonly Dictionary<Type, FieldInfo[]> serializedFields = new Dictionary<Type, FieldInfo[]>();
     static string pendingScene;
     static AsyncOperation pendingLoad;
+    static double loadAt;
+
+    /// <summary>
+    /// The time that loading a scene in the background takes.
+    /// </summary>
+    public const float AsyncLoadTime = 0.5f;
     static bool building;
 
     /// <summary>
@@ -119,7 +125,7 @@ namespace UnityEngine
     /// </summary>
     public static void Open(string scene)
     {
-      LoadScene(scene);
+      LoadScene(scene, 0f);
       SwitchScene();
     }
 
@@ -174,7 +180,7 @@ namespace UnityEngine
       updaters.RemoveAll(mb => mb.destroyed);
       Resume(false);
       DestroyDue();
-      if (pendingScene != null)
+      if (pendingScene != null && time >= loadAt)
       {
         SwitchScene();
       }
@@ -799,10 +805,11 @@ namespace UnityEngine
 
     #region Scenes
 
-    internal static AsyncOperation LoadScene(string name)
+    internal static AsyncOperation LoadScene(string name, float delay)
     {
       pendingScene = name;
       pendingLoad = new AsyncOperation();
+      loadAt = time + delay - 1e-4;
       return pendingLoad;
     }
 

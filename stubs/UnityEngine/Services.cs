@@ -107,8 +107,12 @@ namespace UnityEngine
     /// </summary>
     public static bool genuine { get { return false; } }
 
-    public static void LoadLevel(string name) { Host.LoadScene(name); }
-    public static AsyncOperation LoadLevelAsync(string name) { return Host.LoadScene(name); }
+    public static void LoadLevel(string name) { Host.LoadScene(name, 0f); }
+
+    /// <summary>
+    /// The scene is there after Host.AsyncLoadTime.
+    /// </summary>
+    public static AsyncOperation LoadLevelAsync(string name) { return Host.LoadScene(name, Host.AsyncLoadTime); }
     public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
     public static void OpenURL(string url) { Debug.Log("Opening " + url); }
   }
