@@ -48,6 +48,34 @@ public sealed class Play : IDisposable
 
   public void Wait(float seconds) { Host.Run(seconds); }
 
+  /// <summary>
+  /// Chooses a level as the level grid does, through the Loading screen, and waits on its intro.
+  /// </summary>
+  public void Level(int number)
+  {
+    GlobalsManager.Instance.LoadLevel = number;
+    GlobalsManager.Instance.CurrentTier = (number - 1) / 7 + 1;
+    ((ScreenManager)UnityEngine.Object.FindObjectOfType(typeof(ScreenManager))).PushScreen(ScreenIDs.Loading);
+    Wait(2f);
+  }
+
+  /// <summary>
+  /// Taps Play on the intro and waits until the game takes input.
+  /// </summary>
+  public void Begin()
+  {
+    Do("tap PlayButton.png");
+    Wait(1f);
+  }
+
+  public string Cursor() { return Screen().First(l => l.StartsWith("cursor ")); }
+
+  public string Row(int y) { return Screen().First(l => l.StartsWith("row " + y + ":")); }
+
+  public int Count(string image) { return Screen().Count(l => l.StartsWith("sprite " + image + " ")); }
+
+  public int TimerPieces() { return Screen().Count(l => System.Text.RegularExpressions.Regex.IsMatch(l, "^sprite Timer[0-9]+")); }
+
   public List<string> Do(string command) { return Session.Execute(command); }
 
   public List<string> Screen() { return Session.Screen(); }
