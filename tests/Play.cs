@@ -68,6 +68,30 @@ public sealed class Play : IDisposable
     Wait(1f);
   }
 
+  /// <summary>
+  /// Drops the front piece on every stack of the level, as the drop timer drops it at the cursor,
+  /// until the level is won, and waits for the end of the level.
+  /// </summary>
+  public void Win()
+  {
+    MapManager map = MapManager.Instance;
+    Levels.EPieces shape = GameplayManager.Instance.PeekNextPiece();
+    int units = GlobalsManager.Instance.UnitsPerAxis;
+    for (int x = 0; x < units && !map.IsGameEnding; x++)
+    {
+      for (int y = 0; y < units && !map.IsGameEnding; y++)
+      {
+        PieceBehaviour piece = map.GetPieceAtLocation(x, y, 0);
+        if (piece != null && piece.Shape == shape && piece.Position.Equals(x, y))
+        {
+          map.CommitPiece(x, y, GameplayManager.Instance.ConsumeNextDropPiece(), DropType.User, true, true);
+          Wait(0.7f);
+        }
+      }
+    }
+    Wait(3f);
+  }
+
   public string Cursor() { return Screen().First(l => l.StartsWith("cursor ")); }
 
   public string Row(int y) { return Screen().First(l => l.StartsWith("row " + y + ":")); }

@@ -327,6 +327,7 @@ public class GlobalsManager : MonoBehaviour
 		Tutorial4Complete = false;
 		Tutorial5Complete = false;
 		Tutorial6Complete = false;
+		Tutorial7Complete = false;
 		CurrentTier = 1;
 		 // This loop always covers levels 1 to 49, whatever the NumberOfLevels or MaxLevels
 		 // settings are.
