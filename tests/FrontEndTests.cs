@@ -94,8 +94,12 @@ public class FrontEndTests
   {
     using (Play play = Play.Start())
     {
-      GlobalsManager.Instance.SetLevelComplete(3, true);
-      GlobalsManager.Instance.Tutorial2Complete = true;
+      GlobalsManager globals = GlobalsManager.Instance;
+      globals.SetLevelComplete(3, true);
+      globals.SetLevelHasStar(3, true);
+      globals.CurrentTier = 3;
+      globals.Tutorial7Complete = true;
+      globals.SetAchievementProgress("grp.Achievement_Stars01", 50f);
       play.Do("tap OptionsButton.png");
       play.Do("tap MusicButton.png");
       play.Do("tap SFXButton.png");
@@ -105,11 +109,14 @@ public class FrontEndTests
       play.Do("tap ResetButton.png");
       Assert.True(play.Shows("YesButton.png"));
       play.Do("tap NoButton.png");
-      Assert.True(GlobalsManager.Instance.GetLevelComplete(3));
+      Assert.True(globals.GetLevelComplete(3));
       play.Do("tap ResetButton.png");
       play.Do("tap YesButton.png");
-      Assert.False(GlobalsManager.Instance.GetLevelComplete(3));
-      Assert.False(GlobalsManager.Instance.Tutorial2Complete);
+      Assert.False(globals.GetLevelComplete(3));
+      Assert.False(globals.GetLevelHasStar(3));
+      Assert.Equal(1, globals.CurrentTier);
+      Assert.False(globals.Tutorial7Complete);
+      Assert.Equal(0f, globals.GetAchievementProgress("grp.Achievement_Stars01"));
       Assert.True(play.Shows("HelpButton.png"));
 
       play.Do("tap HelpButton.png");
