@@ -11,8 +11,7 @@ public class EndTests
 {
   static Play At(int level)
   {
-    Play play = Play.Start();
-    play.Level(level);
+    Play play = Play.Loaded(level);
     play.Begin();
     return play;
   }

@@ -10,13 +10,6 @@ using Xunit;
 /// </summary>
 public class GameRuleTests
 {
-  static Play Level8()
-  {
-    Play play = Play.Start();
-    play.Level(8);
-    return play;
-  }
-
   static GameObject Place(int x, int y, int layer, EPieces shape)
   {
     return MapManager.Instance.CreatePiece(x, y, layer, shape, EPickups.None, x, y, false, true);
@@ -25,7 +18,7 @@ public class GameRuleTests
   [Fact]
   public void CombosJoinSameShapesStackedOrFlushAndUserDropsTakeTheShadows()
   {
-    using (Level8())
+    using (Play.Loaded(8))
     {
       MapManager map = MapManager.Instance;
       Dictionary<int, PointRect> bounds = new Dictionary<int, PointRect>();
@@ -58,7 +51,7 @@ public class GameRuleTests
   [Fact]
   public void TheLevelIsWonByAHoleOfTheGoalSizeClearToTheCore()
   {
-    using (Level8())
+    using (Play.Loaded(8))
     {
       MapManager map = MapManager.Instance;
       for (int x = 40; x < 44; x++)
@@ -87,7 +80,7 @@ public class GameRuleTests
   [Fact]
   public void StackingToTheTopLayerEndsTheLevel()
   {
-    using (Level8())
+    using (Play.Loaded(8))
     {
       MapManager map = MapManager.Instance;
       for (int layer = 2; layer < GlobalsManager.Instance.MaxLayers - 1; layer++)
@@ -103,7 +96,7 @@ public class GameRuleTests
   [Fact]
   public void TheQueueDrawsByWeightAndNeverThreeAlike()
   {
-    using (Level8())
+    using (Play.Loaded(8))
     {
       GameplayManager gameplay = GameplayManager.Instance;
       gameplay.ZShapeProbability = 0;
@@ -124,7 +117,7 @@ public class GameRuleTests
   [Fact]
   public void ACombosTimeAwardIsCappedByTheStage()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       play.Wait(12f);
@@ -139,7 +132,7 @@ public class GameRuleTests
   [Fact]
   public void PointsGrowWithTheChainAndTheBonusesAddToTheScore()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       ScoreManager score = ScoreManager.Instance;

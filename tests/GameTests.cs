@@ -10,17 +10,10 @@ using Xunit;
 /// </summary>
 public class GameTests
 {
-  static Play Level8()
-  {
-    Play play = Play.Start();
-    play.Level(8);
-    return play;
-  }
-
   [Fact]
   public void J7_ALevelStartsWithItsMapHudAndIntro()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       Assert.True(play.ShowsText("Level 8"));
       Assert.True(play.ShowsText("4X4"));
@@ -44,7 +37,7 @@ public class GameTests
   [Fact]
   public void J8_ADragTurnsTheCursorAndTheShadowFollowsThenSnapsBack()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       play.Do("drag 512 -384 592 -384");
@@ -60,7 +53,7 @@ public class GameTests
   [Fact]
   public void J9_ADoubleTapDropsTheFrontPieceAndCombosClearWithTheirShadows()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       play.Do("doubletap 512 -384");
@@ -86,7 +79,7 @@ public class GameTests
   [Fact]
   public void J10_TheMagnetLiftsSlidesAndPutsDownAPiece()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       play.Do("tap 512 -384");
@@ -116,7 +109,7 @@ public class GameTests
   [Fact]
   public void J11_TheDropTimerDrainsWarnsAndDropsByItself()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       // The timer waits five seconds, then drains its fourteen and warns for the last five.
@@ -136,7 +129,7 @@ public class GameTests
   [Fact]
   public void J16_ABigComboStartsTheRewardAndTheNextComboBlasts()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       Host.Lines.Clear();
@@ -157,7 +150,7 @@ public class GameTests
   [Fact]
   public void J17_ScoresStartTheSceneryAndWarningsZoomTheCamera()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       FadeController sky = (FadeController)Object.FindObjectOfType(typeof(FadeController));
@@ -180,7 +173,7 @@ public class GameTests
   [Fact]
   public void J22_MusicFollowsTheChapterAndEffectsKeepTheirLimits()
   {
-    using (Play play = Level8())
+    using (Play play = Play.Loaded(8))
     {
       play.Begin();
       Assert.Contains(play.Screen(), l => l.StartsWith("sound Difficulty0Theme"));

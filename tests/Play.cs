@@ -37,6 +37,16 @@ public sealed class Play : IDisposable
   }
 
   /// <summary>
+  /// The Player started and the level chosen, on its intro.
+  /// </summary>
+  public static Play Loaded(int level)
+  {
+    Play play = Start();
+    play.Level(level);
+    return play;
+  }
+
+  /// <summary>
   /// Starts the Player again on the same data folder, as a player relaunching the game.
   /// </summary>
   public Play Relaunch()

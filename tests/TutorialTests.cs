@@ -9,8 +9,7 @@ public class TutorialTests
 {
   static Play At(int level)
   {
-    Play play = Play.Start();
-    play.Level(level);
+    Play play = Play.Loaded(level);
     play.Begin();
     Assert.True(play.Logged("Checkpoint: Running tutorial " + level));
     return play;
