@@ -132,6 +132,10 @@ namespace Levels
 		Tutorial5,
 		Tutorial6,
 		Tutorial7,
+		/// <summary>
+		/// The tutorials that MapManager lets go on at the end of the level instead of ending it:
+		/// the first waits for a win, the fifth for the loss it shows.
+		/// </summary>
 		MemoryMatch = Tutorial1,
 		Ending = Tutorial5,
 		TutorialResize = Tutorial1, TutorialMove = Tutorial2, TutorialCombo = Tutorial3, TutorialSpherical = Tutorial4,
