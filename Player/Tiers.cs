@@ -24,10 +24,12 @@ public static partial class Scenes
     return prefab;
   }
 
-  static T WithToolkit<T>(string name) where T : Component
+  /// <summary>
+  /// A screen behaviour on an object of its own with its toolkit.
+  /// </summary>
+  static T WithToolkit<T>(string name) where T : MonoBehaviour
   {
-    UIToolkit toolkit = Add<UIToolkit>(name);
-    return typeof(T) == typeof(UIToolkit) ? toolkit as T : toolkit.gameObject.AddComponent<T>();
+    return Add<UIToolkit>(name).gameObject.AddComponent<T>();
   }
 
   static TutorialManager.TutorialTextRecord[] Lines(params string[] lines)
@@ -117,10 +119,10 @@ public static partial class Scenes
   {
     Persistent();
     UI ui = Interface();
-    UIToolkit gameFont = WithToolkit<UIToolkit>("GameFont");
-    UIToolkit font = WithToolkit<UIToolkit>("FEFont");
-    UIToolkit hud = WithToolkit<UIToolkit>("HUD");
-    UIToolkit prizes = WithToolkit<UIToolkit>("Prizes");
+    UIToolkit gameFont = Add<UIToolkit>("GameFont");
+    UIToolkit font = Add<UIToolkit>("FEFont");
+    UIToolkit hud = Add<UIToolkit>("HUD");
+    UIToolkit prizes = Add<UIToolkit>("Prizes");
     GameObject[] prizeTiers = PrizeTiers();
 
     ScreenManager screens = Add<ScreenManager>("Screens");

@@ -151,10 +151,11 @@ public class ShadedSphereDeformer : MonoBehaviour
   private void SetAlpha(float value)
   {
     alpha = value;
-    if (renderer != null)
+    Renderer drawn = renderer;
+    if (drawn != null)
     {
-      Color c = renderer.material.color;
-      renderer.material.color = new Color(c.r, c.g, c.b, value);
+      Color c = drawn.material.color;
+      drawn.material.color = new Color(c.r, c.g, c.b, value);
     }
   }
 

@@ -57,7 +57,18 @@ namespace UnityEngine
 
     public static int Frame { get; private set; }
     public static int Session { get; private set; }
-    internal static float time { get { return (float)(Frame * (double)FrameTime); } }
+    internal static float time { get { return (float)Now; } }
+
+    static double Now { get { return Frame * (double)FrameTime; } }
+
+    /// <summary>
+    /// The clock's reading after delay seconds, a little early so that a whole number of frames
+    /// reaches it despite rounding.
+    /// </summary>
+    static double After(float delay)
+    {
+      return Now + delay - 1e-4;
+    }
 
     /// <summary>
     /// Every line the game logs and every sound effect heard, in order, since the last Reset.
@@ -180,7 +191,7 @@ namespace UnityEngine
       updaters.RemoveAll(mb => mb.destroyed);
       Resume(false);
       DestroyDue();
-      if (pendingScene != null && time >= loadAt)
+      if (pendingScene != null && Now >= loadAt)
       {
         SwitchScene();
       }
@@ -380,7 +391,7 @@ namespace UnityEngine
     {
       if (obj)
       {
-        doomed.Add(new KeyValuePair<Object, double>(obj, time + delay - 1e-4));
+        doomed.Add(new KeyValuePair<Object, double>(obj, After(delay)));
       }
     }
 
@@ -388,12 +399,12 @@ namespace UnityEngine
     {
       while (true)
       {
-        KeyValuePair<Object, double>[] due = doomed.Where(d => d.Value <= time).ToArray();
+        KeyValuePair<Object, double>[] due = doomed.Where(d => d.Value <= Now).ToArray();
         if (due.Length == 0)
         {
           break;
         }
-        doomed.RemoveAll(d => d.Value <= time);
+        doomed.RemoveAll(d => d.Value <= Now);
         foreach (KeyValuePair<Object, double> d in due)
         {
           DestroyNow(d.Key, true);
@@ -744,7 +755,7 @@ namespace UnityEngine
       WaitForSeconds seconds = r.wait as WaitForSeconds;
       if (seconds != null)
       {
-        r.until = Frame * (double)FrameTime + seconds.seconds - 1e-4;
+        r.until = After(seconds.seconds);
       }
     }
 
@@ -764,7 +775,7 @@ namespace UnityEngine
       }
       if (r.wait is WaitForSeconds)
       {
-        return Frame * (double)FrameTime >= r.until;
+        return Now >= r.until;
       }
       if (r.wait is Coroutine)
       {
@@ -809,7 +820,7 @@ namespace UnityEngine
     {
       pendingScene = name;
       pendingLoad = new AsyncOperation();
-      loadAt = time + delay - 1e-4;
+      loadAt = After(delay);
       return pendingLoad;
     }
 
