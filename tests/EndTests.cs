@@ -85,12 +85,22 @@ public class EndTests
   {
     using (Play play = At(8))
     {
-      play.Win();
+      // Won as README's example wins it, with a largest combo of 1550.
+      play.Do("doubletap 512 -384");
+      play.Do("drag 512 -384 632 -384");
+      play.Do("doubletap 512 -384");
+      play.Wait(3f);
       play.Do("tap PlayButton.png");
       play.Wait(1.5f);
       Assert.True(play.ShowsText("Level 9"));
       Assert.True(play.Shows("IntroOverlay.png"));
 
+      // Level 9's win screen shows its own largest combo.
+      play.Begin();
+      play.Win();
+      Assert.True(play.ShowsText("1350"));
+      play.Do("tap PlayButton.png");
+      play.Wait(1.5f);
       play.Begin();
       play.Do("tap Pause.png");
       play.Do("tap GridButton.png");
@@ -117,7 +127,7 @@ public class EndTests
       Assert.True(play.ShowsText("Level 8"));
       Assert.True(play.Shows("4x4.png"));
       Assert.Contains("sound Difficulty0Theme", play.Screen().Single(l => l.StartsWith("sound ")));
-      Assert.EndsWith("volume 0.13", play.Screen().Single(l => l.StartsWith("sound ")));
+      Assert.EndsWith("volume 0.25", play.Screen().Single(l => l.StartsWith("sound ")));
       float time = ScoreManager.Instance.TotalTime;
       play.Wait(5f);
       Assert.Equal(time, ScoreManager.Instance.TotalTime);
@@ -130,11 +140,15 @@ public class EndTests
       Assert.EndsWith("volume 0.50", play.Screen().Single(l => l.StartsWith("sound ")));
       Assert.True(play.Shows("Pause.png"));
 
+      // A piece held by the magnet is let go by a redo.
+      play.Do("tap 512 -384");
       play.Do("tap Pause.png");
       play.Do("tap RedoButton.png");
       play.Wait(1.5f);
       Assert.True(play.Shows("IntroOverlay.png"));
+      Assert.Equal("cursor 30 30", play.Cursor());
       play.Begin();
+      Assert.False(play.Shows("IntroOverlay.png"));
       play.Do("tap Pause.png");
       play.Do("tap GridButton.png");
       play.Wait(1f);

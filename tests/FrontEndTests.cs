@@ -99,6 +99,7 @@ public class FrontEndTests
       globals.SetLevelHasStar(3, true);
       globals.CurrentTier = 3;
       globals.Tutorial7Complete = true;
+      globals.NickOfTimeCount = 3;
       globals.SetAchievementProgress("grp.Achievement_Stars01", 50f);
       play.Do("tap OptionsButton.png");
       play.Do("tap MusicButton.png");
@@ -116,6 +117,7 @@ public class FrontEndTests
       Assert.False(globals.GetLevelHasStar(3));
       Assert.Equal(1, globals.CurrentTier);
       Assert.False(globals.Tutorial7Complete);
+      Assert.Equal(0, globals.NickOfTimeCount);
       Assert.Equal(0f, globals.GetAchievementProgress("grp.Achievement_Stars01"));
       Assert.True(play.Shows("HelpButton.png"));
 
@@ -178,6 +180,11 @@ public class FrontEndTests
       play.Do("drag 412 -384 572 -384");
       play.Wait(3f);
       Assert.Contains("sprite NoPrizeYet_Badge.png 512 -384", play.Screen());
+
+      // A drag of two badge widths, held still before release, moves two badges.
+      play.Do("drag 700 -384 300 -384");
+      play.Wait(6f);
+      Assert.Contains("sprite Level_002_Prize_Small.png 512 -384", play.Screen());
 
       play.Do("tap BackButton.png");
       Assert.True(play.Shows("PlayButton.png"));

@@ -45,6 +45,30 @@ public class GameRuleTests
       combo = map.GetComboPieces(Place(30, 30, 3, EPieces.Z), ref bounds, DropType.User);
       Assert.Equal(4, combo.Count(p => p.GetComponent<PieceBehaviour>().Shape == EPieces.Z));
       Assert.Equal(24, combo.Count(p => p.GetComponent<PieceBehaviour>().Shape == EPieces.Shadow));
+
+      // The reward's blast takes the pieces of a five-cell box centred on it.
+      GameUtility.BroadcastMessage(OnRequestPowerupEventHandler.EventName, new OnRequestPowerupEventHandler(null, EPickups.Explosion, new MapPoint(10, 10, 1)));
+      Assert.True(map.GetPieceAtLocation(8, 8, 1).IsDying);
+      Assert.True(map.GetPieceAtLocation(12, 12, 1).IsDying);
+      Assert.False(map.GetPieceAtLocation(13, 10, 1).IsDying);
+    }
+  }
+
+  [Fact]
+  public void APieceLeftUnsupportedFallsThoughAnEarlierOneIsStillHeld()
+  {
+    using (Play play = Play.Loaded(8))
+    {
+      MapManager map = MapManager.Instance;
+      GameObject cleared = Place(10, 10, 2, EPieces.O);
+      Place(8, 10, 2, EPieces.O);
+      // The first piece on the cleared one rests on the piece beside it too; the second does not.
+      Place(9, 10, 3, EPieces.O);
+      PieceBehaviour second = Place(11, 11, 3, EPieces.O).GetComponent<PieceBehaviour>();
+      cleared.GetComponent<PieceBehaviour>().Kill(0f, DropType.User);
+      play.Wait(1f);
+      Assert.NotNull(map.GetPieceAtLocation(9, 10, 3));
+      Assert.Equal(second, map.GetPieceAtLocation(11, 11, 2));
     }
   }
 
@@ -158,6 +182,12 @@ public class GameRuleTests
       score.OnImperfectGameEvent(new OnImperfectGameEventHandler(null));
       Assert.Equal(1f, score.Multiplier);
       Assert.Equal(0, score.PerfectGameScore);
+
+      // The points curve is quadratic in the combo's size: with CoeffA 1, ten pieces add 100 more.
+      float total = score.TotalScore;
+      score.PointsQuadratic.CoeffA = 1f;
+      score.OnAwardScoreEvent(ten);
+      Assert.Equal(total + 600f, score.TotalScore);
     }
   }
 }

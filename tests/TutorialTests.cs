@@ -72,6 +72,9 @@ public class TutorialTests
       play.Do("doubletap 512 -384");
       Assert.True(GlobalsManager.Instance.Tutorial3Complete);
       Assert.False(play.Shows("TutorialBox.png"));
+      // The clock runs on from where the tutorial held it.
+      play.Wait(10f);
+      Assert.True(play.ShowsText("2:49"));
 
       // Input is back: a double tap drops a piece on the stack.
       play.Do("doubletap 512 -384");

@@ -209,8 +209,8 @@ public class AudioManager : MonoBehaviour
                 _HalfMute = value;
                 if (value) 
                 {
-                    // Ducks to a quarter, e.g. 0.5 becomes 0.125.
-                    targetMasterVolume = MasterVolume / 4.0f;
+                    // Ducks to half, e.g. 0.5 becomes 0.25.
+                    targetMasterVolume = MasterVolume / 2.0f;
                     StartAudioDucking();
                 }
                 else 

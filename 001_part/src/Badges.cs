@@ -344,8 +344,8 @@ public class Badges : MonoBehaviour, IScreen
 	/// </summary>
 	public void DoSwipeUpdate (Vector2 swipeDelta)
 	{
-		// Update Finish Velocity
-		CurrentVelocity = swipeDelta.x - TotalDelta.x;
+		// Update Finish Velocity: the change of the drag since the last update, without BadgeDelta
+		CurrentVelocity = swipeDelta.x - (TotalDelta.x - BadgeDelta.x);
 		
 		// Update Delta
 		TotalDelta = new Vector3(swipeDelta.x, 0.0f, 0.0f) + BadgeDelta;

@@ -539,6 +539,8 @@ public class GameplayManager : MonoBehaviour
 		this.TimerHighlightEnabled = true;
 		this.IsRotating = false;
 		this.TimerScale = 1.0f;
+		this.CurrentMagnetState = MagnetState.Inactive;
+		this.magnetPiece = EPieces.None;
 
 		this.LevelTutorial = levelData.LevelTutorial;
 

@@ -328,6 +328,7 @@ public class GlobalsManager : MonoBehaviour
 		Tutorial5Complete = false;
 		Tutorial6Complete = false;
 		Tutorial7Complete = false;
+		NickOfTimeCount = 0;
 		CurrentTier = 1;
 		 // This loop always covers levels 1 to 49, whatever the NumberOfLevels or MaxLevels
 		 // settings are.

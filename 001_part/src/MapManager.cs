@@ -1233,16 +1233,18 @@ public class MapManager : MonoBehaviour
                 // around the vacated spot in the old layer become visible.
                 PointRect bounds = new PointRect(pos.Y, pos.Y, pos.X, pos.X);
 
+                bool held = false;
                 foreach (MapPoint p in points)
                 {
-                    // Any cell below that is still occupied by a live piece ends the whole pass
-                    // with return, not continue. Pieces later in the list are not examined in this
-                    // call.
+                    // Any cell below that is still occupied by a live piece holds this piece. The
+                    // pass goes on with the pieces later in the list.
                     if (mapPieces[layerToCheck, p.X, p.Y] != null && !mapPieces[layerToCheck, p.X, p.Y].IsDying)
-                        return;
+                        held = true;
 
                     ExpandBoundingBox(bounds, p);
                 }
+                if (held)
+                    continue;
 
                 // have to include adjacent layers incase a piece is diagonally adjacent
                 ExpandBoundingBox(bounds, 1);
@@ -1855,10 +1857,10 @@ public class MapManager : MonoBehaviour
         int endHeight = Mathf.Max(position.Z - SmallExplosionLayers, 0);
 
         // collect a list of game objects to explode
-        int pMinX = position.X - Mathf.CeilToInt(SmallExplosionExtent/2f);
-        int pMinY = position.Y - Mathf.CeilToInt(SmallExplosionExtent/2f);
-        int pMaxX = position.X + Mathf.FloorToInt(SmallExplosionExtent / 2f);
-        int pMaxY = position.Y + Mathf.FloorToInt(SmallExplosionExtent / 2f);
+        int pMinX = position.X - Mathf.FloorToInt(SmallExplosionExtent/2f);
+        int pMinY = position.Y - Mathf.FloorToInt(SmallExplosionExtent/2f);
+        int pMaxX = position.X + Mathf.CeilToInt(SmallExplosionExtent / 2f);
+        int pMaxY = position.Y + Mathf.CeilToInt(SmallExplosionExtent / 2f);
 
         List<GameObject> gOsToKill = new List<GameObject>();
 
@@ -1890,10 +1892,10 @@ public class MapManager : MonoBehaviour
 
         // activate any pieces that can be activated
         // expand the bounding box by 2 (so we get all layers)
-        pMinX = position.X - Mathf.CeilToInt(SmallExplosionExtent / 2f) - 2;
-        pMinY = position.Y - Mathf.CeilToInt(SmallExplosionExtent / 2f) - 2;
-        pMaxX = position.X + Mathf.FloorToInt(SmallExplosionExtent / 2f) + 2;
-        pMaxY = position.Y + Mathf.FloorToInt(SmallExplosionExtent / 2f) + 2;
+        pMinX = position.X - Mathf.FloorToInt(SmallExplosionExtent / 2f) - 2;
+        pMinY = position.Y - Mathf.FloorToInt(SmallExplosionExtent / 2f) - 2;
+        pMaxX = position.X + Mathf.CeilToInt(SmallExplosionExtent / 2f) + 2;
+        pMaxY = position.Y + Mathf.CeilToInt(SmallExplosionExtent / 2f) + 2;
         endHeight = Mathf.Max(endHeight - 1, 0);
 
         for (int i = startHeight; i >= endHeight; i--)
@@ -1932,10 +1934,10 @@ public class MapManager : MonoBehaviour
         int endHeight = Mathf.Max(position.Z - SmallExplosionLayers, 0);
 
         // collect a list of game objects to explode
-        int pMinX = position.X - Mathf.CeilToInt(SmallExplosionExtent / 2f);
-        int pMinY = position.Y - Mathf.CeilToInt(SmallExplosionExtent / 2f) ;
-        int pMaxX = position.X + Mathf.FloorToInt(SmallExplosionExtent / 2f) ;
-        int pMaxY = position.Y + Mathf.FloorToInt(SmallExplosionExtent / 2f) ;
+        int pMinX = position.X - Mathf.FloorToInt(SmallExplosionExtent / 2f);
+        int pMinY = position.Y - Mathf.FloorToInt(SmallExplosionExtent / 2f) ;
+        int pMaxX = position.X + Mathf.CeilToInt(SmallExplosionExtent / 2f) ;
+        int pMaxY = position.Y + Mathf.CeilToInt(SmallExplosionExtent / 2f) ;
 
 
         for (int i = startHeight; i >= endHeight; i--)

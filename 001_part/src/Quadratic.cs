@@ -17,6 +17,6 @@ public class Quadratic
 
   public float GetValue(float x)
   {
-    return CoeffA*CoeffA*x + CoeffB*x + CoeffC;
+    return CoeffA*x*x + CoeffB*x + CoeffC;
   }
 }

@@ -344,8 +344,14 @@ public class ScoreManager : MonoBehaviour {
     private IEnumerator MonitorTime()
     {
         int wholeTime = 0;
-        while (IsTrackingTime)
+        while (true)
         {
+            // A tutorial holds the clock by clearing IsTrackingTime; it runs on once set again.
+            if (!IsTrackingTime)
+            {
+                yield return null;
+                continue;
+            }
             // Time advances by UpdateRate per step, not by measured frame time. The first step
             // counts immediately on each start or resume.
             TotalTime += UpdateRate;
@@ -395,6 +401,7 @@ public class ScoreManager : MonoBehaviour {
     {
         TotalScore = 0;
         LargestCombo = 0;
+        LargestComboScore = 0;
         TotalTime = 0;
 
         Multiplier = 1;
