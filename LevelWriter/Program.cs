@@ -196,6 +196,9 @@ public static class Program
     int goal = Math.Min(8, 3 + tier);
     int layers = 2 + tier / 3;
     Layout layout = Plan(shape, goal);
+    // Tutorial 1 asks for a turn onto the stack, so level 1's pieces lie three cells east of the
+    // cursor's start cell.
+    int east = number == 1 ? 3 : 0;
 
     LevelBase level = new LevelBase
     {
@@ -213,10 +216,10 @@ public static class Program
     };
     for (int l = 0; l < layers; l++)
     {
-      List<LevelPiece> pieces = layout.Stacks.Select(s => Piece(shape, s.Item1, s.Item2)).ToList();
+      List<LevelPiece> pieces = layout.Stacks.Select(s => Piece(shape, s.Item1 + east, s.Item2)).ToList();
       if (l == layers - 1)
       {
-        pieces.AddRange(layout.Top.Select(t => Piece(t.Item1, t.Item2, t.Item3)));
+        pieces.AddRange(layout.Top.Select(t => Piece(t.Item1, t.Item2 + east, t.Item3)));
       }
       level.Layers[l] = new LevelLayer { Pieces = pieces.ToArray() };
     }

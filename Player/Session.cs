@@ -79,7 +79,7 @@ public class Session
 
   static Touch At(TouchPhase phase, float x, float y, Vector2 delta)
   {
-    return new Touch { phase = phase, position = new Vector2(x, y + UnityEngine.Screen.height), deltaPosition = delta, deltaTime = Host.FrameTime, tapCount = 1 };
+    return new Touch { phase = phase, position = new Vector2(x, y + UnityEngine.Screen.height), deltaPosition = delta };
   }
 
   bool Find(string image, out Vector2 at)

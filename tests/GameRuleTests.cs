@@ -144,12 +144,15 @@ public class GameRuleTests
     using (Play play = Play.Loaded(8))
     {
       play.Begin();
-      play.Wait(12f);
-      int before = play.TimerPieces();
-      Assert.InRange(before, 12, 20);
+      // A miss moves to the second stage, which holds at most 24 pieces.
+      play.Do("drag 512 -384 512 -544");
       play.Do("doubletap 512 -384");
-      play.Wait(0.5f);
-      Assert.InRange(play.TimerPieces(), before + 12, 36);
+      play.Do("drag 512 -384 512 -224");
+      play.Wait(6f);
+      Assert.Equal(15, play.TimerPieces());
+      // The combo's award, more than the nine pieces left, fills it to the cap and no further.
+      play.Do("doubletap 512 -384");
+      Assert.Equal(24, play.TimerPieces());
     }
   }
 

@@ -135,13 +135,15 @@ public class GameTests
       Host.Lines.Clear();
       play.Do("doubletap 512 -384");
       Assert.True(ScoreManager.Instance.IsComboRewardActive);
-      play.Wait(-0.4f);
       Assert.True(play.Shows("ComboReward.png"));
 
       play.Do("drag 512 -384 632 -384");
       float before = ScoreManager.Instance.TotalScore;
       play.Do("doubletap 512 -384");
       Assert.False(ScoreManager.Instance.IsComboRewardActive);
+      // The combo that ends the reward shows its points and blocks.
+      Assert.True(play.ShowsText("3100 points"));
+      Assert.True(play.ShowsText("31 blocks"));
       Assert.True(ScoreManager.Instance.LargestChain >= 3);
       Assert.True(ScoreManager.Instance.TotalScore > before + 2 * 1550);
     }

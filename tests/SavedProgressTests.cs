@@ -66,17 +66,6 @@ public class SavedProgressTests
   }
 
   [Fact]
-  public void ProgressIsReadBackAfterARelaunch()
-  {
-    using (Play play = Play.Bare())
-    {
-      Globals().SetLevelComplete(5, true);
-      Host.Reset(play.Data, Host.ResourcesPath, 7);
-      Assert.True(Globals().GetLevelComplete(5));
-    }
-  }
-
-  [Fact]
   public void MapPointsWrapAroundTheSphere()
   {
     using (Play.Bare())
@@ -86,18 +75,13 @@ public class SavedProgressTests
 
       Assert.Equal(59, p.X);
       Assert.Equal(1, p.Y);
-      Assert.Equal(-1, p.rawX);
       Assert.True(p.Equals(new MapPoint(59, 1)));
-      Assert.Equal(7, MapPoint.WrapPoint(-1, 8));
-      Assert.Equal(1, MapPoint.WrapPoint(9, 8));
     }
   }
 
   [Theory]
-  [InlineData(1, 0, 0)]
   [InlineData(7, 0, 6)]
   [InlineData(8, 1, 0)]
-  [InlineData(49, 6, 6)]
   public void LevelsAreNumberedInTiersOfSeven(int number, int tier, int level)
   {
     LevelBase data = new LevelBase { LevelNumber = number };

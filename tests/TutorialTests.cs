@@ -24,10 +24,13 @@ public class TutorialTests
       play.Do("doubletap 512 -384");
       play.Wait(2f);
       Assert.True(play.ShowsText("Drag to turn the planet"));
-      play.Do("drag 512 -384 592 -384");
+      // A tap turns nothing; the turn onto the stack, three cells east, ends the step.
+      play.Do("tap 512 -384");
+      play.Wait(2f);
+      Assert.True(play.ShowsText("Drag to turn the planet"));
+      play.Do("drag 512 -384 632 -384");
       play.Wait(2f);
       Assert.True(play.ShowsText("Double tap to drop the piece"));
-      play.Do("drag 512 -384 432 -384");
       play.Do("doubletap 512 -384");
       play.Wait(2.5f);
       Assert.True(play.ShowsText("The hole is through to the core."));

@@ -5,7 +5,7 @@ using UnityEngine;
 /// (PixelsPerCell screen pixels to a cell). After release the move carries on at the release speed
 /// and slows down over MomentumSmoothTime, raising RotateMomentum and Rotate on every frame, then
 /// RotationFinished once it is slower than MinMomentumSpeed cells a second. Setting Hit, as a
-/// blocked move does, stops it at once.
+/// blocked move does, stops it at once. A touch that never moves turns nothing.
 /// </summary>
 [System.Serializable]
 public class SmoothScrollFilter : IInputFilter
@@ -16,6 +16,7 @@ public class SmoothScrollFilter : IInputFilter
 
   private bool _Enabled = false;
   private bool touching = false;
+  private bool moved = false;
   private bool coasting = false;
   private Vector2 velocity = Vector2.zero;
   private Vector3 slowdown = Vector3.zero;
@@ -41,6 +42,7 @@ public class SmoothScrollFilter : IInputFilter
   public void Reset()
   {
     touching = false;
+    moved = false;
     coasting = false;
     velocity = Vector2.zero;
     slowdown = Vector3.zero;
@@ -66,6 +68,7 @@ public class SmoothScrollFilter : IInputFilter
         return false;
       }
       if (touch.phase == TouchPhase.Moved) {
+        moved = true;
         Vector2 move = touch.deltaPosition / PixelsPerCell;
         velocity = deltaTime > 0f ? move / deltaTime : Vector2.zero;
         if (Rotate != null) {
@@ -80,6 +83,9 @@ public class SmoothScrollFilter : IInputFilter
 
       // Released: carry on if it was still moving
       touching = false;
+      if (!moved) {
+        return false;
+      }
       coasting = !Hit && velocity.magnitude > MinMomentumSpeed;
       if (!coasting) {
         Finish();

@@ -9,8 +9,6 @@ using UnityEngine;
 
 public class GameCenterPlayer
 {
-  public string playerId;
-  public string alias;
 }
 
 public class GameCenterAchievement

@@ -15,8 +15,7 @@ public enum UITextAlignMode
   Center,
   Right,
   LEFT = Left,
-  CENTER = Center,
-  RIGHT = Right
+  CENTER = Center
 }
 
 public enum UITextVerticalAlignMode
@@ -31,22 +30,16 @@ public enum UITextVerticalAlignMode
 
 public class GenericTouch
 {
-  public int fingerId;
   public Vector2 position;
   public Vector2 deltaPosition;
-  public float deltaTime;
-  public int tapCount;
   public TouchPhase phase;
 
   public static GenericTouch fromTouch(Touch touch)
   {
     return new GenericTouch
     {
-      fingerId = touch.fingerId,
       position = touch.position,
       deltaPosition = touch.deltaPosition,
-      deltaTime = touch.deltaTime,
-      tapCount = touch.tapCount,
       phase = touch.phase
     };
   }
@@ -607,10 +600,13 @@ public struct UITextInstance
 
   UIText.Entry Entry { get { return parent == null ? new UIText.Entry() : parent.Get(textIndex); } }
 
+  /// <summary>
+  /// A new text draws the instance anew, visible.
+  /// </summary>
   public string text
   {
     get { return Entry.text; }
-    set { Entry.text = value; }
+    set { Entry.text = value; Entry.hidden = false; }
   }
 
   public Vector3 localPosition

@@ -111,9 +111,6 @@ namespace UnityEngine
       Lines.Clear();
       Exceptions.Clear();
       Input.touches.Clear();
-      Input.axes.Clear();
-      Input.buttons.Clear();
-      Input.keys.Clear();
       Application.logCallback = null;
       Frame = 0;
       Session++;
@@ -147,18 +144,6 @@ namespace UnityEngine
     public static GameObject Prefab(string name)
     {
       return new GameObject(name, true);
-    }
-
-    public static void SetAxis(string axisName, float value) { Input.axes[axisName] = value; }
-
-    public static void SetButton(string buttonName, bool down)
-    {
-      if (down) Input.buttons.Add(buttonName); else Input.buttons.Remove(buttonName);
-    }
-
-    public static void SetKey(KeyCode key, bool down)
-    {
-      if (down) Input.keys.Add(key); else Input.keys.Remove(key);
     }
 
     public static void Run(float seconds)

@@ -65,35 +65,25 @@ namespace UnityEngine
 
   public struct Touch
   {
-    public int fingerId;
     public Vector2 position;
     public Vector2 deltaPosition;
-    public float deltaTime;
-    public int tapCount;
     public TouchPhase phase;
   }
 
   /// <summary>
-  /// Reads what the host set for the current frame.
+  /// Reads the touches the host set for the current frame. There is no keyboard or joystick: no
+  /// axis moves and no button or key is down.
   /// </summary>
   public static class Input
   {
     internal static readonly List<Touch> touches = new List<Touch>();
-    internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-    internal static readonly HashSet<string> buttons = new HashSet<string>();
-    internal static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 
     public static int touchCount { get { return touches.Count; } }
     public static Touch GetTouch(int index) { return touches[index]; }
 
-    public static float GetAxis(string axisName)
-    {
-      float value;
-      return axes.TryGetValue(axisName, out value) ? value : 0f;
-    }
-
-    public static bool GetButton(string buttonName) { return buttons.Contains(buttonName); }
-    public static bool GetKey(KeyCode key) { return keys.Contains(key); }
+    public static float GetAxis(string axisName) { return 0f; }
+    public static bool GetButton(string buttonName) { return false; }
+    public static bool GetKey(KeyCode key) { return false; }
   }
 
   public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -128,14 +118,14 @@ namespace UnityEngine
 
   public static class LayerMask
   {
-    static readonly string[] layers = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Explosion" };
+    static readonly string[] layers = { "Default", "Explosion" };
 
     public static int NameToLayer(string layerName) { return Array.IndexOf(layers, layerName); }
   }
 
   /// <summary>
-  /// Keys and values kept in a text file of the host's data folder, one "key, type, value" line
-  /// each; every change is written through.
+  /// Keys and values kept in a text file of the host's data folder, a line each holding the key, a
+  /// tab and the value; every change is written through.
   /// </summary>
   public class PreferenceFile
   {
