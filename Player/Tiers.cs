@@ -34,15 +34,8 @@ public static partial class Scenes
 
   static TutorialManager.TutorialTextRecord[] Lines(params string[] lines)
   {
-    return LinesFrom(330, lines);
-  }
-
-  /// <summary>
-  /// Texts are placed in pixels down from the top of the screen.
-  /// </summary>
-  static TutorialManager.TutorialTextRecord[] LinesFrom(float top, params string[] lines)
-  {
-    return lines.Select((text, i) => new TutorialManager.TutorialTextRecord { Text = text, Position = new Vector3(512, top + 40 * i, -1) }).ToArray();
+    // Texts are placed in pixels down from the top, under the tutorial box.
+    return lines.Select((text, i) => new TutorialManager.TutorialTextRecord { Text = text, Position = new Vector3(512, 330 + 40 * i, -1) }).ToArray();
   }
 
   static GameObject Tutorial<T>(int number, Action<T> set) where T : MonoBehaviour
@@ -73,8 +66,7 @@ public static partial class Scenes
       t.arrowPosition = At(512, -250);
       t.Step1Text = Lines("Three pieces of a shape that touch", "clear away. Double tap to go on.");
       t.Step2Text = Lines("The shadows beside them clear too.", "Double tap to go on.");
-      // Step 4 adds its text to this step's box, so this one stands above it.
-      t.Step3Text = LinesFrom(250, "The gear shows the next pieces.");
+      t.Step3Text = Lines("The gear shows the next pieces.");
       t.Step4Text = Lines("Tap a piece of the next shape to lift it,", "then drag it beside another one.");
       t.Step5Text = Lines("Tap to put it down.");
       t.Step6Text = Lines("Double tap to drop a piece.");

@@ -140,10 +140,10 @@ public class EndTests
       Assert.EndsWith("volume 0.50", play.Screen().Single(l => l.StartsWith("sound ")));
       Assert.True(play.Shows("Pause.png"));
 
-      // A piece held by the magnet is let go by a redo.
+      // A piece held by the magnet is let go by a redo; a second tap while it loads adds nothing.
       play.Do("tap 512 -384");
       play.Do("tap Pause.png");
-      play.Do("tap RedoButton.png");
+      play.Do("doubletap 412 -600");
       play.Wait(1.5f);
       Assert.True(play.Shows("IntroOverlay.png"));
       Assert.Equal("cursor 30 30", play.Cursor());

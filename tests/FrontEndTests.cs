@@ -207,6 +207,8 @@ public class FrontEndTests
       play.Wait(2f);
       Assert.True(play.ShowsText("01"));
       play.Do("drag 700 -300 400 -300");
+      play.Wait(0.1f);
+      Assert.False(play.ShowsText("01"));
       play.Wait(2f);
       Assert.True(play.ShowsText("08"));
       Assert.Equal(2, GlobalsManager.Instance.CurrentTier);

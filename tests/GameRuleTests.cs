@@ -135,6 +135,18 @@ public class GameRuleTests
       {
         Assert.False(drawn[i] == drawn[i - 1] && drawn[i] == drawn[i - 2]);
       }
+
+      // Equal weights draw alike, the first and last shapes of the table too.
+      gameplay.IShapeProbability = 1;
+      gameplay.ZShapeProbability = 1;
+      List<EPieces> even = Enumerable.Range(0, 3000).Select(i => gameplay.GetRandomPiece()).ToList();
+      Assert.All(new[] { EPieces.I, EPieces.O, EPieces.Z }, shape => Assert.InRange(even.Count(p => p == shape), 900, 1100));
+
+      // One shape alone, whatever its weight, comes again and again.
+      gameplay.IShapeProbability = 2;
+      gameplay.OShapeProbability = 0;
+      gameplay.ZShapeProbability = 0;
+      Assert.True(System.Threading.Tasks.Task.Run(() => Enumerable.Range(0, 3).Select(i => gameplay.GetRandomPiece()).ToList()).Wait(2000));
     }
   }
 

@@ -185,6 +185,14 @@ public class GameTests
       play.Wait(3f);
       Assert.DoesNotContain(play.Screen(), l => l.StartsWith("sound SphereTurn"));
 
+      // A drag effect set anew while the last drag's sound plays lets the next drag ramp up.
+      AudioManager.Instance.StartEMTurn();
+      play.Wait(0.6f);
+      AudioManager.Instance.SetEMTurnEffect(Sfx.BlockEMDrag);
+      AudioManager.Instance.StartEMTurn();
+      play.Wait(0.3f);
+      Assert.DoesNotContain("volume 0.00", play.Screen().Single(l => l.StartsWith("sound BlockEMDrag")));
+
       // Effects of one group play no faster than its rate limit, and not at all when muted.
       Host.Lines.Clear();
       AudioManager.Instance.PlaySfx(Sfx.BlockDrop2);

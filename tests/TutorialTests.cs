@@ -52,6 +52,7 @@ public class TutorialTests
       play.Do("doubletap 512 -384");
       play.Wait(6f);
       Assert.True(play.ShowsText("then drag it beside another one."));
+      Assert.False(play.ShowsText("The gear shows the next pieces."));
       play.Do("tap 512 -384");
       play.Do("drag 512 -384 552 -384");
       play.Wait(2.5f);

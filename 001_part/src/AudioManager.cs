@@ -209,7 +209,8 @@ public class AudioManager : MonoBehaviour
                 _HalfMute = value;
                 if (value) 
                 {
-                    // Ducks to half, e.g. 0.5 becomes 0.25.
+                    // Ducks from the music's volume to half, e.g. 0.5 becomes 0.25.
+                    currentMasterVolume = _MusicPlayer.volume;
                     targetMasterVolume = MasterVolume / 2.0f;
                     StartAudioDucking();
                 }
@@ -357,7 +358,7 @@ public class AudioManager : MonoBehaviour
 
     protected void OnDestroy()
     {
-        if (_Instance == gameObject)
+        if (_Instance == this)
         {
             if (_SphereTurnPlayer.isPlaying)
             {
@@ -500,6 +501,7 @@ public class AudioManager : MonoBehaviour
             }
 
             _MusicPlayer.Play();
+            _LayerPlayer.Play();
             _AudioState = AudioState.Playing;
 
             StartCoroutine(MonitorSequence());
@@ -687,7 +689,7 @@ public class AudioManager : MonoBehaviour
 
     public void SetEMTurnEffect(Sfx sfx)
     {
-        IsRotating = false;
+        IsEMRotating = false;
         _EMTurnPlayer.clip = _Effects[sfx].SfxClip;
         _EMTurnPlayer.volume = 0.0f;
         _EMTurnPlayer.loop = true;

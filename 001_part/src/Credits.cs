@@ -146,12 +146,12 @@ public class Credits : MonoBehaviour
 		pieces[(offset + 1) % pieces.Length].localPosition = p2;
 		pieces[(offset + 2) % pieces.Length].localPosition = p3;
 		
-		if(nameText.HasValue)
+		if(!deleteText && nameText.HasValue)
 		{
 			textHeader.deleteText(nameText.Value.textIndex);
 		}
 		
-		if(descriptionText.HasValue)
+		if(!deleteText && descriptionText.HasValue)
 		{
 			text.deleteText(descriptionText.Value.textIndex);
 		}
@@ -239,9 +239,8 @@ public class Credits : MonoBehaviour
 		// Display Next Text
 		ShowNextCredit(true);
 		
-		// Issue an achievement when all credits shown
-		// Don't count the first one
-		if(creditIndex > CreditData.Length)
+		// Issue an achievement when the last credit shows for the first time
+		if(creditIndex == CreditData.Length - 1)
 		{
 			AchievementManager.Instance.ReportAchievement("grp.Achievement_Credits", 100.0f);
 		}

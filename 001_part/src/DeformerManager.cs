@@ -133,7 +133,7 @@ public class DeformerManager : MonoBehaviour
     // already within MinSquaredDistance.
     do
     {
-      CurrentPosition = Vector3.SmoothDamp(CurrentPosition, TargetPosition, ref velocity, SmoothTime);
+      CurrentPosition = Vector3.SmoothDamp(CurrentPosition, TargetPosition, ref velocity, SmoothTime, SmoothMaxSpeed, Time.deltaTime);
       Shader.SetGlobalVector("_MapPosition", CurrentPosition);
 
       yield return new WaitForSeconds(SphereUpdateRate);

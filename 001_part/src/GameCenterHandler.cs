@@ -34,7 +34,7 @@ public class GameCenterHandler : MonoBehaviour
       }
   }
   
-  private void Start()
+  private void OnEnable()
   {
     GameCenterManager.loadPlayerDataFailed += LoadPlayerDataFailed;
     GameCenterManager.playerDataLoaded += PlayerDataLoaded;
@@ -48,6 +48,7 @@ public class GameCenterHandler : MonoBehaviour
     GameCenterManager.loadPlayerDataFailed -= LoadPlayerDataFailed;
     GameCenterManager.playerDataLoaded -= PlayerDataLoaded;
     GameCenterManager.playerAuthenticated -= PlayerAuthenticated;
+    GameCenterManager.playerFailedToAuthenticate -= PlayerFailedToAuthenticate;
     GameCenterManager.playerLoggedOut -= PlayerLoggedOut;
   }
   

@@ -22,13 +22,21 @@ public class GameUtility
   public static void BroadcastMessage(string name, MessageHandler args)
   {
     // While this is set, subscribing or unsubscribing throws, because changing Subscribers inside
-    // the foreach would invalidate the enumerator.
+    // the foreach would invalidate the enumerator. A broadcast from a receiver keeps it set, and
+    // a receiver that throws does not leave it set.
+    bool wasIterating = Iterating;
     Iterating = true;
-    foreach (GameObject subscriber in Subscribers)
+    try
     {
-      subscriber.SendMessage(name, args, SendMessageOptions.DontRequireReceiver);
+      foreach (GameObject subscriber in Subscribers)
+      {
+        subscriber.SendMessage(name, args, SendMessageOptions.DontRequireReceiver);
+      }
     }
-    Iterating = false;
+    finally
+    {
+      Iterating = wasIterating;
+    }
   }
 
   /// <summary>

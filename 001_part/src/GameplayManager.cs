@@ -1213,20 +1213,20 @@ public class GameplayManager : MonoBehaviour
 		int maxPiece = this.Probabilities.Length;
 
 		// The outer loop redraws a repeat of the previous piece 75% of the time. The inner loop
-		// rerolls outright once the same piece has come up twice in a row, unless the table has
-		// only one slot.
+		// rerolls outright once the same piece has come up twice in a row, unless the table holds
+		// only one shape.
 		do
 		{
 			do
 			{
-				randomPiece = Convert.ToInt32(UnityEngine.Random.value * (maxPiece - 1));
+				randomPiece = UnityEngine.Random.Range(0, maxPiece);
 				// lastResultCount resets only when a different piece is drawn. A matching draw
 				// keeps the count, so the inner loop can reject a third repeat.
 				if (this.Probabilities[randomPiece] != this.lastResult)
 				{
 					this.lastResultCount = 0;
 				}
-			} while (maxPiece > 1 && this.lastResultCount >= 2);
+			} while (this.Probabilities[0] != this.Probabilities[maxPiece - 1] && this.lastResultCount >= 2);
 		} while (this.lastResultCount > 0 && UnityEngine.Random.value > 0.25f);
 		// Counts consecutive draws of the same piece; a new piece leaves this at 1.
 		this.lastResultCount += 1;

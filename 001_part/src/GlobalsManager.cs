@@ -62,13 +62,11 @@ public class GlobalsManager : MonoBehaviour
 			LevelStars = starLevels;
 		}
 		
-			if(level >= LevelStars.Length)
+			if(level > LevelStars.Length)
 			{
 				return false;
 			}
-			// Levels are 1-based, so level N reads character N-1. Level 0 or below throws; a level
-			// equal to the string length returns false through the check above even though its
-			// character exists.
+			// Levels are 1-based, so level N reads character N-1. Level 0 or below throws.
 			return LevelStars[level-1] == '1';
 	   }
 	   
@@ -128,7 +126,7 @@ public class GlobalsManager : MonoBehaviour
 			LevelComplete = starLevels;
 		}
 		
-			if(level >= LevelComplete.Length)
+			if(level > LevelComplete.Length)
 			{
 				return false;
 			}

@@ -557,20 +557,22 @@ public class InputBehaviour : MonoBehaviour
 
     public void SetInputState(InputModes mode)
     {
-        // Setting the current mode again does nothing, so one loop coroutine runs per mode; each
-        // loop exits by itself once the mode changes.
+        // Setting the current mode again does nothing. A change stops the running loop before the
+        // new mode's loop starts, so one loop coroutine runs at a time.
         if (inputMode != mode) {
             inputMode = mode;
+            StopCoroutine("UpdateForGameplayState");
+            StopCoroutine("UpdateForMenuState");
             if (inputMode == InputModes.Gameplay) {
-                StartCoroutine(UpdateForGameplayState());
+                StartCoroutine("UpdateForGameplayState");
             }
             else if (inputMode == InputModes.GameplayMenu) {
-                StartCoroutine(UpdateForMenuState());
+                StartCoroutine("UpdateForMenuState");
             }
             else if (inputMode == InputModes.Menu) {
                 // Only a full menu clears the counter-spin record for the one-way achievement.
                 CounterSpin = false;
-                StartCoroutine(UpdateForMenuState());
+                StartCoroutine("UpdateForMenuState");
             }
         }
     }

@@ -210,6 +210,11 @@ public class LevelComplete : MonoBehaviour
    
    private void LoadLevel (UIButton sender, int nextLevel)
    {        
+      // A second tap while the level is loading is ignored.
+      if(loading != null)
+      {
+         return;
+      }
       // Depth 1 keeps the loading sprite separate from mainLayout, so UnloadScreen has to remove
       // it on its own.
       loading = UISprite.create(toolkit, "loading_1.png", 0, 0, 1);

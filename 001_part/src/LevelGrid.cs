@@ -189,8 +189,9 @@ public class LevelGrid : MonoBehaviour, IScreen
 	/// </summary>
 	private void UnloadMainAssets()
 	{
-		// Level texts belong to the shared UIText and are not children of this layout, so removing
-		// children leaves them in place.
+		// Level texts belong to the shared UIText and are not children of this layout, so they are
+		// cleared on their own.
+		text.removeAllText();
 		mainLayout.removeChildren(true);
 		mainLayout = null;
 	}
@@ -326,7 +327,7 @@ public class LevelGrid : MonoBehaviour, IScreen
 			// Disable scrolling
 			InputBehaviour.Instance.Swipe.Enabled = false;
 			SwitchTier(CurrentTier - 1);
-			StartCoroutine(DoScrollScreen(ScreenOffsetVelocity, SwipeLeftPosition));
+			StartCoroutine(DoScrollScreen(ScreenOffsetVelocity, SwipeRightPosition));
 		}
 		
 		// Checking right swipe (forward to next tier)
@@ -334,7 +335,7 @@ public class LevelGrid : MonoBehaviour, IScreen
 		{
 			InputBehaviour.Instance.Swipe.Enabled = false;
 			SwitchTier(CurrentTier + 1);
-			StartCoroutine(DoScrollScreen(ScreenOffsetVelocity, SwipeRightPosition));
+			StartCoroutine(DoScrollScreen(ScreenOffsetVelocity, SwipeLeftPosition));
 		}
 		
 		// Just let it settle back

@@ -108,8 +108,9 @@ public class LevelIntro : MonoBehaviour
 			MobclixAndroid.hideBanner(true);
 		}
 		
-		// Runs after the level load, so assets left over from the menu can be freed before play
-		// begins.
+		// Waits for a pending level load, so assets left over from the menu can be freed before
+		// play begins.
+		yield return GlobalsManager.Instance.LoadingAsyncResource;
 		yield return Resources.UnloadUnusedAssets();
 		
 		// Clearing this after the load marks that no async load is still pending.

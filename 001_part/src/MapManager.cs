@@ -161,6 +161,8 @@ public class MapManager : MonoBehaviour
         layerCounts = new int[maxLayers];
         layerComposition = new int[maxLayers];
         layerPieces = new List<PieceBehaviour>[maxLayers];
+        totalCount = 0;
+        HighestLayer = 0;
 
         for (int i = 0; i < maxLayers; i++)
         {

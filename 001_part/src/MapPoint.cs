@@ -81,7 +81,7 @@ public class MapPoint
   public override bool Equals(object obj)
   {
     MapPoint other = obj as MapPoint;
-    return X == other.X && Y == other.Y;
+    return other != null && X == other.X && Y == other.Y;
   }
 
   //Basic points can have equality statements, not sure if this is a gain

@@ -144,6 +144,11 @@ private void OnQuitGame(UIButton sender)
 private IEnumerator DoLoadLevel(int nextLevel)
 {
   yield return new WaitForSeconds(0.5f);
+  // A Resume or an earlier Redo in the meantime has already torn the overlay down.
+  if(this._MainLayout == null)
+  {
+    yield break;
+  }
 
   this.textLarge.deleteText(this.levelTitleText.textIndex);
   this.text.deleteText(this.levelTierText.textIndex);
@@ -276,7 +281,6 @@ private void OnRequestPauseEvent(OnRequestPauseEventHandler eventArgs)
     this._RedoButton.onTouchUpInside += (UIButton s) =>
       {
         AudioManager.Instance.HalfMute = false;
-        AudioManager.Instance.PlaySfx(Sfx.ButtonUp);
         this.LoadLevel(s, eventArgs.Level);
       };
       

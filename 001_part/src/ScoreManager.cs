@@ -469,7 +469,9 @@ public class ScoreManager : MonoBehaviour {
 		MultiplierText.setScaleForAllLetters(BlocksScale);
 		
 		ComboText.text = string.Format("{0:0} points", points);
-		MultiplierText.text = string.Format("{0:0} blocks", blocks * Modifier);
+		MultiplierText.text = string.Format("{0:0} blocks", blocks);
+		ComboText.hidden = false;
+		MultiplierText.hidden = false;
 			
 		ComboText.localPosition = ScoreStartPosition;
 		MultiplierText.localPosition = ScoreStartPosition + MultiplierOffset;

@@ -270,7 +270,8 @@ public class Tutorial2 : MonoBehaviour
 		inputManager.SubscribeRotateEvents();
 		inputManager.SubscribeSingleTapEvents();
 
-		// set text
+		// set text, in place of step 3's
+		this.DestroyBoxText();
 		CreateBoxText( Step4Text, UITextAlignMode.Right );
 
 		// Cleared before waiting so a match made earlier does not end this step at once.
@@ -391,8 +392,9 @@ public class Tutorial2 : MonoBehaviour
 		// Set time back
 		ScoreManager.Instance.IsTrackingTime = true;
 
-		// Enable game play time outs
+		// Enable game play time outs and the timer highlight
 		GameplayManager.Instance.TimeoutEnabled = true;
+		GameplayManager.Instance.TimerHighlightEnabled = true;
 
 		// Mark tutorial as completed
 		GlobalsManager.Instance.Tutorial2Complete = true;

@@ -189,8 +189,9 @@ public class Tutorial3 : MonoBehaviour
 		// Set time back
 		ScoreManager.Instance.IsTrackingTime = true;
 
-		// Enable game play time outs
+		// Enable game play time outs and the timer highlight
 		GameplayManager.Instance.TimeoutEnabled = true;
+		GameplayManager.Instance.TimerHighlightEnabled = true;
 
 		// Mark tutorial as completed
 		GlobalsManager.Instance.Tutorial3Complete = true;

@@ -231,6 +231,9 @@ public class Tutorial5 : MonoBehaviour
 		this.DestroyBoxText();
 		this.tutorialLayout.removeChildren(true);
 		
+		// Only a proceed that the commits below bring ends the wait after them.
+		this.CanProceed = false;
+		
 		// Auto commit four pieces, one every 1.2 seconds
 		InputBehaviour.Instance.CommitPiece();
 		// Each commit is followed by 1.2 seconds, so the four commits and waits take about 4.8
@@ -249,8 +252,6 @@ public class Tutorial5 : MonoBehaviour
 		// waiting for embering commit
 		while( this.CanProceed == false )
 		{
-			// CanProceed is never cleared before this wait, so a proceed event received during any
-			// earlier step ends it at once.
 			yield return null;
 		}
 

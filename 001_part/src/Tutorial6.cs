@@ -123,6 +123,7 @@ public class Tutorial6 : MonoBehaviour
     inputManager.SubscribeInputEvents();
     ScoreManager.Instance.IsTrackingTime = true;
     GameplayManager.Instance.TimeoutEnabled = true;
+    GameplayManager.Instance.TimerHighlightEnabled = true;
     GlobalsManager.Instance.Tutorial6Complete = true;
   }
 

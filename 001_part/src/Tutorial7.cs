@@ -123,6 +123,7 @@ public class Tutorial7 : MonoBehaviour
     inputManager.SubscribeInputEvents();
     ScoreManager.Instance.IsTrackingTime = true;
     GameplayManager.Instance.TimeoutEnabled = true;
+    GameplayManager.Instance.TimerHighlightEnabled = true;
     GlobalsManager.Instance.Tutorial7Complete = true;
   }
 

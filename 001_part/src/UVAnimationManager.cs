@@ -166,6 +166,8 @@ public class UVAnimationManager : MonoBehaviour
             _playing = _animations[name];
             // A count of N plays N full passes and then holds the last offset.
             _loop = count;
+            _playFrame = 0;
+            _playTime = 0.0f;
             UVSet uvs = _playing.UVs[0];
             cachedRenderer.sharedMaterial.SetTextureOffset("_MainTex", new Vector2(uvs.U, uvs.V));
             cachedRenderer.sharedMaterial.SetTextureScale("_MainTex", _playing.Scale);

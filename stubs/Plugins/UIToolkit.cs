@@ -600,13 +600,10 @@ public struct UITextInstance
 
   UIText.Entry Entry { get { return parent == null ? new UIText.Entry() : parent.Get(textIndex); } }
 
-  /// <summary>
-  /// A new text draws the instance anew, visible.
-  /// </summary>
   public string text
   {
     get { return Entry.text; }
-    set { Entry.text = value; Entry.hidden = false; }
+    set { Entry.text = value; }
   }
 
   public Vector3 localPosition
